@@ -198,7 +198,7 @@ namespace Syvirix.TratamientoImagen.Methods
             {
                 // Content is located on this shrunk, grayscale, normalised and thresholded copy,
                 // which is far cheaper to scan than the full page.
-                Bitmap bitmap = Processor.ResizeFit(original, 1000);
+                Bitmap bitmap = Reziser.ResizeFit(original, 1000);
                 bitmap = Processor.EffectNormalize(Effects.EffectGrayScale(bitmap), factor);
                 bitmap = Processor.EffectThreshold(bitmap, threshold);
 
