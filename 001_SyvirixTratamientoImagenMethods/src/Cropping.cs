@@ -21,7 +21,7 @@ namespace Syvirix.TratamientoImagen.Methods
         {
             byte[] input = File.ReadAllBytes(filepath);
 
-            return input;
+            return Crop(input, factor, threshold);
         }
 
         public static byte[] AutoCrop(byte[] bytes
@@ -42,7 +42,7 @@ namespace Syvirix.TratamientoImagen.Methods
                 bm.Save(msInput, ImageFormat.Jpeg);
                 byte[] bytes = msInput.ToArray();
 
-                return bytes;
+                return Crop(bytes, factor, threshold);
             }
         }
 
