@@ -285,7 +285,7 @@ namespace Syvirix.TratamientoImagen.Methods
             // Copy the RGB values into the array.
             Marshal.Copy(ptr, rgbValues, 0, bytes);
 
-            for (int counter = 0; counter < rgbValues.Length - 3; counter += 3)
+            for (int counter = 0; counter < rgbValues.Length - diff; counter += 3)
             {
                 // At the end of a row's pixel data, jump over its padding to the start of the next
                 // row. With Stride 3004 and diff 1, counter 3003 becomes 3004 and strideCount
