@@ -48,6 +48,12 @@ namespace Tests
         public void AutoCropOfBytesCutsTheMargins()
         {
             AssertCroppedToBlock(Cropping.AutoCrop(Png(Page(Color.White, Color.Black)), 1.0, 128));
+
+            // A page where no content is found comes back whole.
+            using (var image = Image.FromStream(new MemoryStream(Cropping.AutoCrop(Png(Page(Color.Black, Color.Black)), 1.0, 128))))
+            {
+                Assert.Equal(new Size(1200, 1600), image.Size);
+            }
         }
 
         [Fact]

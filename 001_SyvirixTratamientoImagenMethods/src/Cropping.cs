@@ -94,7 +94,8 @@ namespace Syvirix.TratamientoImagen.Methods
                                     float hgt = original.VerticalResolution;
 
 
-                                    bitmap = ResizeGrayNormalize(original, factor, threshold);
+                                    // A page where no content is found is kept whole.
+                                    bitmap = ResizeGrayNormalize(original, factor, threshold) ?? new Bitmap(original);
                                     // A freshly created Bitmap has the default resolution. Copying
                                     // the page's DPI keeps the trimmed page at the source's
                                     // physical size.
@@ -155,7 +156,7 @@ namespace Syvirix.TratamientoImagen.Methods
                                     float wid = original.HorizontalResolution;
                                     float hgt = original.VerticalResolution;
 
-                                    using (Bitmap bitmap = ResizeGrayNormalize(original, factor, threshold))
+                                    using (Bitmap bitmap = ResizeGrayNormalize(original, factor, threshold) ?? new Bitmap(original))
                                     {
                                         bitmap.SetResolution(wid, hgt);
                                         bitmap.Save(msFin, ImageFormat.Tiff);
