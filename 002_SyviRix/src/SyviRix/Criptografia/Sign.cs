@@ -122,7 +122,7 @@ namespace SyviRix.Criptografia
         {
             try
             {
-                RegistryKey Hive = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\IDCertificateStorage", true);
+                RegistryKey Hive = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\IDCertificateStorage");
                 CspParameters cspParams = new CspParameters();
                 string KeyPublic = string.Empty;
                 string KeyPair = string.Empty;
