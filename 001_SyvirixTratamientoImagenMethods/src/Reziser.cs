@@ -74,7 +74,10 @@ namespace Syvirix.TratamientoImagen.Methods
 
         public static Bitmap GetThumbnail(string filename, int maxHeight)
         {
-            return ResizeHeight(Utils.FromFile(filename), maxHeight);
+            using (Bitmap bitmap = Utils.FromFile(filename))
+            {
+                return ResizeHeight(bitmap, maxHeight);
+            }
         }
 
         public static Bitmap GetThumbnail(Bitmap bitmap, int maxHeight)
