@@ -4,7 +4,7 @@
  * and only for RSA_CSP_PUBLICKEYBLOB: the DER RSAPublicKey (SEQUENCE of the modulus and exponent
  * INTEGERs) becomes a PUBLICKEYBLOB, i.e. the PUBKEYBLOBHEADERS fields followed by the modulus,
  * least significant byte first. Anything else it cannot decode gives FALSE.
- * Built by 002_SyviRix/SyviRix.csproj into libcrypt32.so, which Mono loads for
+ * Built by SyviRix/SyviRix.csproj into libcrypt32.so, which Mono loads for
  * DllImport("crypt32.dll").
  */
 #include <stddef.h>
