@@ -10,8 +10,8 @@ namespace SyviRix.Criptografia
     public sealed class CertUtil
     {
         #region Constants
-        private const uint CERT_SYSTEM_STORE_CURRENT_USER = (uint)(1 << 16);
-        private static uint ENCODING_TYPE = (1 | 65536);
+        private const uint CERT_SYSTEM_STORE_CURRENT_USER = 1 << 16;
+        private static uint ENCODING_TYPE = X509_ASN_ENCODING | PKCS_7_ASN_ENCODING;
         private const uint CERT_STORE_READONLY_FLAG = 0x00008000;
         private const uint CERT_STORE_OPEN_EXISTING_FLAG = 0x00004000;
         private const uint CERT_FIND_SUBJECT_STR = (0x00080000 | 7);
@@ -66,7 +66,7 @@ namespace SyviRix.Criptografia
             }
 
             // Determine start of actual publickey structure beyond the header
-            Int32 lenHeader = Marshal.SizeOf((PUBKEYBLOBHEADERS)new PUBKEYBLOBHEADERS());
+            Int32 lenHeader = Marshal.SizeOf(new PUBKEYBLOBHEADERS());
 
             // Allocate buffer in unmanaged memory to store Header
             // and Publickeystruct defined by cbStructInfo
