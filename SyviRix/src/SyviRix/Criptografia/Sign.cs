@@ -130,7 +130,7 @@ namespace SyviRix.Criptografia
                 if (lsCS)
                 {
                     cspParams.KeyContainerName = Hive.GetValue("KeyRingSucursal").ToString();
-                    cspParams.KeyNumber = 2;
+                    cspParams.KeyNumber = (int)KeyNumber.Signature;
                     KeyPublic = new RSACryptoServiceProvider(cspParams).ToXmlString(true);
                 }
                 else
