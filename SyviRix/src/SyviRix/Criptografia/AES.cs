@@ -8,15 +8,14 @@ namespace SyviRix.Criptografia
     {
         public byte[] Encrypt(byte[] Input, string KeyPublic, string KeyPair, ref string Error)
         {
-            string lstrMensaje = string.Empty;
             try
             {
                 using (AesCryptoServiceProvider AES = new AesCryptoServiceProvider())
                 {
                     AES.IV = Encoding.ASCII.GetBytes(KeyPair);
                     AES.Key = Encoding.ASCII.GetBytes(KeyPublic);
-                    ICryptoTransform desencrypt = AES.CreateEncryptor();
-                    return desencrypt.TransformFinalBlock(Input, 0, Input.Length);
+                    ICryptoTransform aesencrypt = AES.CreateEncryptor();
+                    return aesencrypt.TransformFinalBlock(Input, 0, Input.Length);
                 }
             }
             catch (Exception Ex)
@@ -37,8 +36,8 @@ namespace SyviRix.Criptografia
                     Input = lclsSign.unSignData(Input, ref lstrMensaje);
                     AES.IV = Encoding.ASCII.GetBytes(KeyPair);
                     AES.Key = Encoding.ASCII.GetBytes(KeyPublic);
-                    ICryptoTransform desencrypt = AES.CreateDecryptor();
-                    return desencrypt.TransformFinalBlock(Input, 0, Input.Length);
+                    ICryptoTransform aesdecrypt = AES.CreateDecryptor();
+                    return aesdecrypt.TransformFinalBlock(Input, 0, Input.Length);
                 }
             }
             catch (Exception Ex)
@@ -51,9 +50,7 @@ namespace SyviRix.Criptografia
         public Keys GenerateKeys(string client)
         {
             string sha2 = (new SHA2()).Encrypt(client.ToUpper() + "SYVIRIX" + client.ToLower());
-            Keys lclsKeys;
-            lclsKeys = new Keys(sha2.Substring(0, 32), sha2.Substring(32, 16));
-            return lclsKeys;
+            return new Keys(sha2.Substring(0, 32), sha2.Substring(32, 16));
         }
     }
 }
