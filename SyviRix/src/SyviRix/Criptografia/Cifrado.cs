@@ -122,16 +122,16 @@ namespace SyviRix.Criptografia
             var keys = GetKeys(seed);
             string lstrMensaje = string.Empty;
             Byte[] lbytInput = Convert.FromBase64String(inputstring);
-            var lbytCifrado = (new AES()).Decrypt(lbytInput, keys.First(), keys.Last(), ref lstrMensaje);
+            var lbytDecifrado = (new AES()).Decrypt(lbytInput, keys.First(), keys.Last(), ref lstrMensaje);
 
             if (!string.IsNullOrEmpty(lstrMensaje))
             {
                 return lstrMensaje;
             }
 
-            var strcifrado = System.Text.Encoding.UTF8.GetString(lbytCifrado);
+            var strdecifrado = System.Text.Encoding.UTF8.GetString(lbytDecifrado);
             success = true;
-            return strcifrado;
+            return strdecifrado;
         }
         #endregion
 
