@@ -6,19 +6,19 @@ namespace SyviRix.Criptografia
 {
     public class RSA_DER
     {
-        public byte[] Encrypt(byte[] input, string privateKey)
+        public byte[] Encrypt(byte[] input, string publicKey)
         {
-            SubjectPublicKeyInfo subjectPublicKeyInfo = new SubjectPublicKeyInfo(Convert.FromBase64String(privateKey));
-            var publicKey = subjectPublicKeyInfo.GetPublicKey();
-            RSACryptoServiceProvider rSACryptoServiceProvider = new RSACryptoServiceProvider();
-            RSAParameters rSA = new RSAParameters {
-                Modulus = publicKey.Item1,
-                Exponent = publicKey.Item2
+            SubjectPublicKeyInfo subjectPublicKeyInfo = new SubjectPublicKeyInfo(Convert.FromBase64String(publicKey));
+            var modulusAndExponent = subjectPublicKeyInfo.GetPublicKey();
+            RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider();
+            RSAParameters rsaParameters = new RSAParameters {
+                Modulus = modulusAndExponent.Item1,
+                Exponent = modulusAndExponent.Item2
             };
 
-            rSACryptoServiceProvider.ImportParameters(rSA);
+            rsaProvider.ImportParameters(rsaParameters);
 
-            return rSACryptoServiceProvider.Encrypt(input, false);
+            return rsaProvider.Encrypt(input, false);
 
         }
     }
