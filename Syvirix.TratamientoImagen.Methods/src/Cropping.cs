@@ -81,7 +81,7 @@ namespace Syvirix.TratamientoImagen.Methods
 
 
                             using (MemoryStream msFin = new MemoryStream())
-                            using (MemoryStream yourMemoryStream = new MemoryStream())
+                            using (MemoryStream msTiff = new MemoryStream())
                             {
                                 for (var i = 0; i < NumberOfFrames; i++)
                                 {
@@ -90,8 +90,8 @@ namespace Syvirix.TratamientoImagen.Methods
                                     // page's own.
                                     original.SelectActiveFrame(FrameDimension.Page, i);
 
-                                    float wid = original.HorizontalResolution;
-                                    float hgt = original.VerticalResolution;
+                                    float dpiX = original.HorizontalResolution;
+                                    float dpiY = original.VerticalResolution;
 
 
                                     // A page where no content is found is kept whole.
@@ -99,14 +99,14 @@ namespace Syvirix.TratamientoImagen.Methods
                                     // A freshly created Bitmap has the default resolution. Copying
                                     // the page's DPI keeps the trimmed page at the source's
                                     // physical size.
-                                    bitmap.SetResolution(wid, hgt);
+                                    bitmap.SetResolution(dpiX, dpiY);
 
 
                                     // GDI+ builds a multipage TIFF in a fixed order. The first
                                     // page is saved with MultiFrame to open the file, each later
                                     // page is appended with SaveAdd and FrameDimensionPage, and a
                                     // final Flush closes it. Reordering or skipping a step leaves
-                                    // yourMemoryStream without a complete file.
+                                    // msTiff without a complete file.
                                     if (i == 0)
                                     {
                                         //Guardar el frame en memoria
@@ -119,7 +119,7 @@ namespace Syvirix.TratamientoImagen.Methods
 
                                         //Guardarlo como tiff mutipágina y en memoria
                                         parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.MultiFrame);
-                                        img.Save(yourMemoryStream, codec, parameters);
+                                        img.Save(msTiff, codec, parameters);
                                     }
                                     else
                                     {
@@ -142,7 +142,7 @@ namespace Syvirix.TratamientoImagen.Methods
                                 img = null;
 
 
-                                return yourMemoryStream.ToArray();
+                                return msTiff.ToArray();
                             }
                         }
                         else
@@ -151,24 +151,24 @@ namespace Syvirix.TratamientoImagen.Methods
                             // TIFF codec.
                             using (MemoryStream msFin = new MemoryStream())
                             {
-                                using (MemoryStream yourMemoryStream = new MemoryStream())
+                                using (MemoryStream msTiff = new MemoryStream())
                                 {
-                                    float wid = original.HorizontalResolution;
-                                    float hgt = original.VerticalResolution;
+                                    float dpiX = original.HorizontalResolution;
+                                    float dpiY = original.VerticalResolution;
 
                                     using (Bitmap bitmap = ResizeGrayNormalize(original, factor, threshold) ?? new Bitmap(original))
                                     {
-                                        bitmap.SetResolution(wid, hgt);
+                                        bitmap.SetResolution(dpiX, dpiY);
                                         bitmap.Save(msFin, ImageFormat.Tiff);
                                         using (Image img = Image.FromStream(msFin))
                                         {                                            
 
                                             parameters.Param[0] = new EncoderParameter(Encoder.SaveFlag, (long)EncoderValue.MultiFrame);
-                                            img.Save(yourMemoryStream, codec, parameters);
+                                            img.Save(msTiff, codec, parameters);
 
                                             bitmap.Dispose();
                                             img.Dispose();
-                                            return yourMemoryStream.ToArray();
+                                            return msTiff.ToArray();
                                         }
                                     }
                                 }
@@ -265,7 +265,7 @@ namespace Syvirix.TratamientoImagen.Methods
             System.IntPtr ptr = bmpData.Scan0;
 
             // Declare an array to hold the bytes of the bitmap.
-            int pixelLenght = bmp.Width * bmp.Height;
+            int pixelLength = bmp.Width * bmp.Height;
             // Each row is Stride bytes, padded to a multiple of four, so the buffer includes the
             // padding; diff is the padding per row. Example: width 1001 gives 3003 data bytes,
             // Stride 3004 and diff 1.
@@ -275,9 +275,9 @@ namespace Syvirix.TratamientoImagen.Methods
             int strideCount = 1;
 
 
-            byte[] arrayR = new byte[pixelLenght];
-            byte[] arrayG = new byte[pixelLenght];
-            byte[] arrayB = new byte[pixelLenght];
+            byte[] arrayB = new byte[pixelLength];
+            byte[] arrayG = new byte[pixelLength];
+            byte[] arrayR = new byte[pixelLength];
             byte[] rgbValues = new byte[bytes];
 
 
@@ -298,89 +298,88 @@ namespace Syvirix.TratamientoImagen.Methods
 
                 }
 
-                // 24bpp pixels are stored as B, G, R, so arrayR receives the blue byte and arrayB
-                // the red one.
-                arrayR[pixels] = rgbValues[counter];
+                // 24bpp pixels are stored as B, G, R.
+                arrayB[pixels] = rgbValues[counter];
                 arrayG[pixels] = rgbValues[counter + 1];
-                arrayB[pixels] = rgbValues[counter + 2];
+                arrayR[pixels] = rgbValues[counter + 2];
 
 
 
                 //Super Blanco
-                if (arrayR[pixels] >= 201 && arrayG[pixels] >= 201 && arrayB[pixels] >= 201)
+                if (arrayB[pixels] >= 201 && arrayG[pixels] >= 201 && arrayR[pixels] >= 201)
                 {
                     p.TooWhite += 1;
                     // The stored sample is replaced only when all three channels are lower at
                     // once, starting from the band's upper limit. It therefore tracks one darkest
                     // sample in the band, not per-channel minimums.
-                    if (arrayR[pixels] < p.TooWhiteByte[0] &&
+                    if (arrayB[pixels] < p.TooWhiteByte[0] &&
                         arrayG[pixels] < p.TooWhiteByte[1] &&
-                        arrayB[pixels] < p.TooWhiteByte[2])
+                        arrayR[pixels] < p.TooWhiteByte[2])
                     {
-                        p.TooWhiteByte[0] = arrayR[pixels];
+                        p.TooWhiteByte[0] = arrayB[pixels];
                         p.TooWhiteByte[1] = arrayG[pixels];
-                        p.TooWhiteByte[2] = arrayB[pixels];
+                        p.TooWhiteByte[2] = arrayR[pixels];
                     }
 
                 }//Blanco
-                else if (arrayR[pixels] >= 151
+                else if (arrayB[pixels] >= 151
                     && arrayG[pixels] >= 151
-                    && arrayB[pixels] >= 151
-                    && arrayR[pixels] <= 200
+                    && arrayR[pixels] >= 151
+                    && arrayB[pixels] <= 200
                     && arrayG[pixels] <= 200
-                    && arrayB[pixels] <= 200)
+                    && arrayR[pixels] <= 200)
                 {
                     p.White += 1;
-                    if (arrayR[pixels] < p.WhiteByte[0] &&
+                    if (arrayB[pixels] < p.WhiteByte[0] &&
                         arrayG[pixels] < p.WhiteByte[1] &&
-                        arrayB[pixels] < p.WhiteByte[2])
+                        arrayR[pixels] < p.WhiteByte[2])
                     {
-                        p.WhiteByte[0] = arrayR[pixels];
+                        p.WhiteByte[0] = arrayB[pixels];
                         p.WhiteByte[1] = arrayG[pixels];
-                        p.WhiteByte[2] = arrayB[pixels];
+                        p.WhiteByte[2] = arrayR[pixels];
                     }
 
                 }//Gris
                 else if
-                    (arrayR[pixels] >= 101
+                    (arrayB[pixels] >= 101
                     && arrayG[pixels] >= 101
-                    && arrayB[pixels] >= 101
-                    && arrayR[pixels] <= 150
+                    && arrayR[pixels] >= 101
+                    && arrayB[pixels] <= 150
                     && arrayG[pixels] <= 150
-                    && arrayB[pixels] <= 150)
+                    && arrayR[pixels] <= 150)
                 {
                     p.Grey += 1;
                 }
                 //Negro
-                else if (arrayR[pixels] >= 51
+                else if (arrayB[pixels] >= 51
                     && arrayG[pixels] >= 51
-                    && arrayB[pixels] >= 51
-                    && arrayR[pixels] <= 100
+                    && arrayR[pixels] >= 51
+                    && arrayB[pixels] <= 100
                     && arrayG[pixels] <= 100
-                    && arrayB[pixels] <= 100)
+                    && arrayR[pixels] <= 100)
                 {
                     p.Black += 1;
-                    if (arrayR[pixels] < p.BlackByte[0] &&
+                    if (arrayB[pixels] < p.BlackByte[0] &&
                                             arrayG[pixels] < p.BlackByte[1] &&
-                                            arrayB[pixels] < p.BlackByte[2])
+                                            arrayR[pixels] < p.BlackByte[2])
                     {
-                        p.BlackByte[0] = arrayR[pixels];
+                        p.BlackByte[0] = arrayB[pixels];
                         p.BlackByte[1] = arrayG[pixels];
-                        p.BlackByte[2] = arrayB[pixels];
+                        p.BlackByte[2] = arrayR[pixels];
                     }
                 }//Super Negro
-                else if (arrayR[pixels] <= 50
+                else if (arrayB[pixels] <= 50
                     && arrayG[pixels] <= 50
-                    && arrayB[pixels] <= 50)
+                    && arrayR[pixels] <= 50)
                 {
                     p.TooBlack += 1;
-                    if (arrayR[pixels] < p.TooBlackByte[0] &&
+                    if (arrayB[pixels] < p.TooBlackByte[0] &&
                                             arrayG[pixels] < p.TooBlackByte[1] &&
-                                            arrayB[pixels] < p.TooBlackByte[2])
+                                            arrayR[pixels] < p.TooBlackByte[2])
                     {
-                        p.TooBlackByte[0] = arrayR[pixels];
+                        p.TooBlackByte[0] = arrayB[pixels];
                         p.TooBlackByte[1] = arrayG[pixels];
-                        p.TooBlackByte[2] = arrayB[pixels];
+                        p.TooBlackByte[2] = arrayR[pixels];
                     }
                 }//Color
                 else
@@ -405,12 +404,12 @@ namespace Syvirix.TratamientoImagen.Methods
                 p.WhiteByte = new byte[3] { 255, 255, 255 };
             }
 
-            // Pixels[0] is arrayB, which holds the byte at offset 2 of each pixel, i.e. red.
+            // Pixels are R, G and B.
             p.Pixels = new byte[3][]
                         {
-                                arrayB,
-                                arrayG,
                                 arrayR,
+                                arrayG,
+                                arrayB,
                         };
 
             return p;
