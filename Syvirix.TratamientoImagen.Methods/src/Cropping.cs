@@ -214,7 +214,7 @@ namespace Syvirix.TratamientoImagen.Methods
                 // shrink keeps the aspect ratio. Example: page 3000 wide, copy 1000 wide, ar = 3.
                 // A rectangle at X 40 with width 920 becomes X 120 with width 2760. The casts
                 // truncate toward zero.
-                double ar = (double)(image.Width) / (double)(bitmap.Width);
+                double ar = (double)image.Width / bitmap.Width;
                 rec.X = (int)(ar * rec.X);
                 rec.Y = (int)(ar * rec.Y);
                 rec.Height = (int)(ar * rec.Height);
@@ -467,7 +467,7 @@ namespace Syvirix.TratamientoImagen.Methods
 
 
 
-                decimal maxRelation = ((decimal)(p.Pixels[0].Length - levelImage)) * 100 / (decimal)p.Pixels[0].Length;
+                decimal maxRelation = ((decimal)(p.Pixels[0].Length - levelImage)) * 100 / p.Pixels[0].Length;
                 var relationWide = maxRelation * 0.3m * bitmap.Width / 100;
                 var relationHigh = maxRelation * 0.3m * bitmap.Height / 100;
 
@@ -704,7 +704,7 @@ namespace Syvirix.TratamientoImagen.Methods
                             left = x;
                             countTop++;
 
-                            if ((Decimal)countTop >= relationHigh)
+                            if (countTop >= relationHigh)
                             {
                                 found = true;
                                 break;
@@ -775,7 +775,7 @@ namespace Syvirix.TratamientoImagen.Methods
                             right = x;
                             countTop++;
 
-                            if ((decimal)countTop >= relationHigh)
+                            if (countTop >= relationHigh)
                             {
                                 found = true;
                                 break;
