@@ -518,7 +518,7 @@ namespace Syvirix.TratamientoImagen.Methods
                     // Each row pointer is recomputed from Scan0 so row padding never shifts the
                     // pixel offsets.
                     scanner = ((byte*)data.Scan0.ToPointer()) + (stride) * y;
-                    int countLeft = 0;
+                    int countInRow = 0;
                     for (int x = 0; x < bitmap.Width; ++x)
                     {
                         // Offsets 2, 1 and 0 are R, G and B in both supported formats.
@@ -533,9 +533,9 @@ namespace Syvirix.TratamientoImagen.Methods
                             // top follows every differing pixel. Without a qualifying run it ends
                             // at the last row with any differing pixel.
                             top = y;
-                            countLeft++;
+                            countInRow++;
 
-                            if (countLeft >= relationWide)//Si se llega al limite se detiene
+                            if (countInRow >= relationWide)//Si se llega al limite se detiene
                             {
                                 found = true;
                                 break;
@@ -599,7 +599,7 @@ namespace Syvirix.TratamientoImagen.Methods
                 for (int y = bitmap.Height - 1; y >= 0; y--)
                 {
                     scanner = ((byte*)data.Scan0.ToPointer()) + (stride) * y;
-                    int countTop = 0;
+                    int countInRow = 0;
                     for (int x = 0; x < bitmap.Width; ++x)
                     {
                         r = scanner[2] - referenceR;
@@ -611,9 +611,9 @@ namespace Syvirix.TratamientoImagen.Methods
                             b > threshold || b < -threshold)
                         {
                             bottom = y;
-                            countTop++;
+                            countInRow++;
 
-                            if (countTop >= relationWide)//si se llega al limite se detiene
+                            if (countInRow >= relationWide)//si se llega al limite se detiene
                             {
                                 found = true;
                                 break;
@@ -686,7 +686,7 @@ namespace Syvirix.TratamientoImagen.Methods
 
 
                     scanner = ((byte*)data.Scan0.ToPointer()) + (stride) * top;
-                    int countTop = 0;
+                    int countInColumn = 0;
 
 
                     for (int y = top; y <= bottom; ++y)
@@ -702,9 +702,9 @@ namespace Syvirix.TratamientoImagen.Methods
                             b > threshold || b < -threshold)
                         {
                             left = x;
-                            countTop++;
+                            countInColumn++;
 
-                            if (countTop >= relationHigh)
+                            if (countInColumn >= relationHigh)
                             {
                                 found = true;
                                 break;
@@ -759,7 +759,7 @@ namespace Syvirix.TratamientoImagen.Methods
                 {
 
                     scanner = ((byte*)data.Scan0.ToPointer()) + (stride) * top;
-                    int countTop = 0;
+                    int countInColumn = 0;
 
 
                     for (int y = top; y <= bottom; ++y)
@@ -773,9 +773,9 @@ namespace Syvirix.TratamientoImagen.Methods
                             b > threshold || b < -threshold)
                         {
                             right = x;
-                            countTop++;
+                            countInColumn++;
 
-                            if (countTop >= relationHigh)
+                            if (countInColumn >= relationHigh)
                             {
                                 found = true;
                                 break;
