@@ -94,8 +94,7 @@ namespace Syvirix.TratamientoImagen.Methods
                                     float dpiY = original.VerticalResolution;
 
 
-                                    // A page where no content is found is kept whole.
-                                    bitmap = ResizeGrayNormalize(original, factor, threshold) ?? new Bitmap(original);
+                                    bitmap = ResizeGrayNormalize(original, factor, threshold);
                                     // A freshly created Bitmap has the default resolution. Copying
                                     // the page's DPI keeps the trimmed page at the source's
                                     // physical size.
@@ -156,7 +155,7 @@ namespace Syvirix.TratamientoImagen.Methods
                                     float dpiX = original.HorizontalResolution;
                                     float dpiY = original.VerticalResolution;
 
-                                    using (Bitmap bitmap = ResizeGrayNormalize(original, factor, threshold) ?? new Bitmap(original))
+                                    using (Bitmap bitmap = ResizeGrayNormalize(original, factor, threshold))
                                     {
                                         bitmap.SetResolution(dpiX, dpiY);
                                         bitmap.Save(msFin, ImageFormat.Tiff);
@@ -203,12 +202,11 @@ namespace Syvirix.TratamientoImagen.Methods
                 bitmap = Processor.EffectNormalize(Effects.EffectGrayScale(bitmap), factor);
                 bitmap = Processor.EffectThreshold(bitmap, threshold);
 
-                // When no content rectangle is found, the result is null, and that null goes back
-                // to Crop unchanged.
+                // When no content rectangle is found, the page is kept whole.
                 var rec = AutoCropRect(bitmap);
                 if (rec == Rectangle.Empty)
                 {
-                    return null;
+                    return new Bitmap(image);
                 }
                 // One ratio taken from the widths scales both axes, so it holds only while the
                 // shrink keeps the aspect ratio. Example: page 3000 wide, copy 1000 wide, ar = 3.
